@@ -42,8 +42,9 @@ public class HttpUtilManagerTests : IDisposable
                 lock (sends) sends.Add((DateTime.Now, context.Request, body));
             }
         }
-        catch (Exception) when (!listener.IsListening)
+        catch (Exception)
         {
+            // Closing the listener ends GetContext this way; a test still waiting fails on its count.
         }
     }
 
