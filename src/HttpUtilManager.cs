@@ -58,10 +58,10 @@ namespace CoreLogCollector.DataModel.Util
                     Debug.Log("API Request Url: " + http_url + "\n" + "API Request: " + post_data);
                 }
 
-                Stream requestStream = httpWebRequest.GetRequestStream();
-
-                requestStream.Write(bytes, 0, bytes.Length);
-                requestStream.Close();
+                using (Stream requestStream = httpWebRequest.GetRequestStream())
+                {
+                    requestStream.Write(bytes, 0, bytes.Length);
+                }
 
                 httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 
@@ -112,6 +112,8 @@ namespace CoreLogCollector.DataModel.Util
             catch (Exception e)
             {
                 Debug.Log("Http Request Failed (" + http_url + "): " + e);
+                // A non-2xx status makes GetResponse throw with the response, which is closed here.
+                (e as WebException)?.Response?.Close();
                 // Any failure up to here, including a non-2xx status that makes GetResponse throw,
                 // starts a retry.
                 Thread myThread = new Thread(() => retryHttpRequestThreadHandler(authkey, url_prex, url, data, retry_count));

@@ -10,7 +10,7 @@ using Xunit;
 public class HttpUtilManagerTests : IDisposable
 {
     readonly HttpListener listener = new HttpListener();
-    readonly List<(DateTime At, HttpListenerRequest Request, string Body)> sends = new();
+    readonly List<(DateTime At, HttpListenerRequest Request, string Body, string From)> sends = new();
     readonly StringWriter console = new StringWriter();
     readonly string prefix;
     volatile int status = 200;
@@ -39,7 +39,7 @@ public class HttpUtilManagerTests : IDisposable
                 context.Response.StatusCode = status;
                 context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(reply));
                 context.Response.Close();
-                lock (sends) sends.Add((DateTime.Now, context.Request, body));
+                lock (sends) sends.Add((DateTime.Now, context.Request, body, context.Request.RemoteEndPoint.ToString()));
             }
         }
         catch (Exception)
@@ -77,7 +77,7 @@ public class HttpUtilManagerTests : IDisposable
     {
         Post("{\"level\":\"Info\"}");
         AssertSendsStayAt(1);
-        var (_, request, body) = sends[0];
+        var (_, request, body, _) = sends[0];
         Assert.Equal("POST", request.HttpMethod);
         Assert.Equal("/log", request.Url!.AbsolutePath);
         Assert.Equal("[{\"level\":\"Info\"}]", body);
@@ -110,13 +110,16 @@ public class HttpUtilManagerTests : IDisposable
     }
 
     [Fact]
-    public void ErrorStatusIsResent()
+    public void ErrorStatusIsResentOverTheSameConnection()
     {
-        status = 500;
+        // Not 500, after which HttpListener closes the connection itself.
+        status = 404;
         Post();
         Assert.True(SpinWait.SpinUntil(() => Sends == 1, 10000));
         status = 200;
         AssertSendsStayAt(2);
+        // The error response was closed, so its kept-alive connection is free for the resend.
+        Assert.Equal(sends[0].From, sends[1].From);
     }
 
     [Fact]
